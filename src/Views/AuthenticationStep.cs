@@ -1,0 +1,15 @@
+namespace NorviVik.Views
+{
+    /// <summary>
+    /// Standard authentication process steps.
+    /// </summary>
+    public enum AuthenticationStep
+    {
+        Connecting,
+        SendingData,
+        Processing,
+        WaitingResponse,
+        ReceivingResult,
+        Complete
+    }
+}
