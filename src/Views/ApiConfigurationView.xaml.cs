@@ -75,6 +75,9 @@ namespace NorviVik.Views
                 };
             }
             VKeyboard.DonePressed += (s, e) => VKeyboard.IsKeyboardVisible = false;
+
+            LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+            ApplyLanguage();
         }
 
         private void ApplyLanguage()

@@ -17,6 +17,7 @@ namespace NorviVik.Views
             InitializeComponent();
             LoadCompanyLogo();
             LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+            ApplyLanguage();
         }
 
         private void ApplyLanguage()

@@ -15,6 +15,8 @@ namespace NorviVik.Views
         {
             InitializeComponent();
             LoadCompanyLogo();
+            LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+            ApplyLanguage();
         }
 
         private void ApplyLanguage()

@@ -24,6 +24,8 @@ namespace NorviVik.Views
 
             // Start pulsing animation when loaded
             this.Loaded += OnViewLoaded;
+            NorviVik.Services.LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+            ApplyLanguage();
         }
 
         private void ApplyLanguage()

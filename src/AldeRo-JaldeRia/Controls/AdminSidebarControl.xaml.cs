@@ -21,6 +21,7 @@ namespace NorviVik.Controls
             InitializeComponent();
             StartClockTimer();
             LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+            ApplyLanguage();
         }
 
         private void ApplyLanguage()

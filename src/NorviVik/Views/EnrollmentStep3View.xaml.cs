@@ -22,7 +22,8 @@ public partial class EnrollmentStep3View : UserControl
     {
         InitializeComponent();
         LoadCompanyLogo();
-
+        LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+        ApplyLanguage();
     }
 
     private void ApplyLanguage()

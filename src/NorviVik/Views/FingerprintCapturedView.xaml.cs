@@ -18,6 +18,7 @@ public partial class FingerprintCapturedView : UserControl
         LoadCompanyLogo();
 
         LanguageService.LanguageChanged += (_, _) => ApplyLanguage();
+        ApplyLanguage();
     }
 
     private void ApplyLanguage()
