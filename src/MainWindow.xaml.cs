@@ -194,9 +194,10 @@ public partial class MainWindow : Window
         if (_clockingService == null) return;
 
         var result = await _clockingService.GetSchedulesAsync();
+        if (ActivationPanel.Visibility == Visibility.Visible) return; // reset while the schedule was loading
         int now = TimeUtilities.GetCurrentTimeAsSeconds();
         var active = result.Success
-            ? result.Schedules.Where(s => s.DayOfWeek == (int)DateTime.Now.DayOfWeek).FirstOrDefault(s => s.IsTimeWithinSchedule(now))
+            ? result.Schedules?.Where(s => s.DayOfWeek == (int)DateTime.Now.DayOfWeek).FirstOrDefault(s => s.IsTimeWithinSchedule(now))
             : null;
 
         _isPaused = active == null;
