@@ -23,6 +23,7 @@ public partial class App : Application
         base.OnStartup(e);
 
         _applicationStartTime = DateTime.Now;
+        int.TryParse(e.Args.SkipWhile(arg => arg != "--restart-count").Skip(1).FirstOrDefault(), out _restartCount);
 
         // ── Language: initialise before any window/dialog is shown ────────
         LanguageService.Initialize();
@@ -107,6 +108,10 @@ public partial class App : Application
 
     private async void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
     {
+        // Handled must be set before the first await returns control to the dispatcher;
+        // critical exceptions are then closed by HandleCriticalError (restart or shutdown)
+        e.Handled = true;
+
         // Log the exception
         if (_logger != null)
         {
@@ -130,8 +135,6 @@ public partial class App : Application
                 MessageBoxButton.OK,
                 MessageBoxImage.Error
             );
-            
-            e.Handled = true;
         }
     }
 
@@ -256,6 +259,7 @@ public partial class App : Application
             var processInfo = new ProcessStartInfo
             {
                 FileName = appPath,
+                Arguments = $"--restart-count {_restartCount}",
                 UseShellExecute = true,
                 WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
             };

@@ -30,7 +30,7 @@ public sealed class AppUpdateService
             return false;
         }
 
-        if (parsedUri.Scheme != Uri.UriSchemeHttp && parsedUri.Scheme != Uri.UriSchemeHttps)
+        if (parsedUri.Scheme != Uri.UriSchemeHttps)
         {
             return false;
         }
@@ -43,7 +43,7 @@ public sealed class AppUpdateService
     {
         if (!TryNormalizeInstallerUrl(installerUrl, out var uri) || uri == null)
         {
-            throw new ArgumentException("A valid HTTP or HTTPS installer URL is required.", nameof(installerUrl));
+            throw new ArgumentException("A valid HTTPS installer URL is required.", nameof(installerUrl));
         }
 
         string baseDirectory = Path.Combine(
@@ -98,6 +98,7 @@ public sealed class AppUpdateService
             $"$installer = '{escapedInstaller}'; " +
             $"$app = '{escapedApplication}'; " +
             "Start-Sleep -Seconds 2; " +
+            "if ((Get-AuthenticodeSignature -FilePath $installer).Status -ne 'Valid') { if (Test-Path $app) { Start-Process -FilePath $app }; exit 1 } " +
             "Unblock-File -Path $installer -ErrorAction SilentlyContinue; " +
             "$process = Start-Process -FilePath $installer -ArgumentList '/SP-','/VERYSILENT','/SUPPRESSMSGBOXES','/NORESTART' -Verb RunAs -PassThru; " +
             "if ($process -ne $null) { " +

@@ -179,7 +179,7 @@ public class AppUpdateDownloadTests
     [Fact]
     public async Task The_installer_is_saved_as_the_server_sent_it()
     {
-        using var server = new ScriptedServer(200, "MZ-installer-bytes");
+        await using var server = await HttpsServer.StartAsync("MZ-installer-bytes");
 
         string path = await new AppUpdateService().DownloadInstallerAsync(server.Url + "AldeRo-BioGate-Setup.exe");
 

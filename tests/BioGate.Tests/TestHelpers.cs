@@ -1,6 +1,10 @@
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using NorviVik.Models;
 
 namespace BioGate.Tests;
@@ -76,5 +80,47 @@ internal static class Servers
         string url = $"http://127.0.0.1:{TestEnvironment.FreePort()}/";
         var app = await TimeclockServer.StandInServer.StartAsync(new[] { "--urls", url });
         return (app, url);
+    }
+}
+
+/// <summary>
+/// A loopback HTTPS server that sends one body for every path. Its self-signed localhost certificate is
+/// trusted in the user's root store only while the server runs.
+/// </summary>
+internal sealed class HttpsServer : IAsyncDisposable
+{
+    private readonly X509Certificate2 _certificate;
+    private readonly WebApplication _app;
+    public string Url { get; } = $"https://localhost:{TestEnvironment.FreePort()}/";
+
+    private HttpsServer(string body)
+    {
+        var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var names = new SubjectAlternativeNameBuilder();
+        names.AddDnsName("localhost");
+        request.CertificateExtensions.Add(names.Build());
+        _certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+
+        var builder = WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls(Url).ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = _certificate));
+        _app = builder.Build();
+        _app.Run(context => context.Response.WriteAsync(body));
+    }
+
+    public static async Task<HttpsServer> StartAsync(string body)
+    {
+        var server = new HttpsServer(body);
+        await server._app.StartAsync();
+        using (var root = new X509Store(StoreName.Root, StoreLocation.CurrentUser, OpenFlags.ReadWrite))
+            root.Add(X509CertificateLoader.LoadCertificate(server._certificate.RawData));
+        return server;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await _app.DisposeAsync();
+        using (var root = new X509Store(StoreName.Root, StoreLocation.CurrentUser, OpenFlags.ReadWrite))
+            root.Remove(_certificate);
+        _certificate.Dispose();
     }
 }

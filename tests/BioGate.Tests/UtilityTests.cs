@@ -40,10 +40,10 @@ public class UtilityTests
 
     [Theory]
     [InlineData("updates.example/setup.exe", true, "https://updates.example/setup.exe")]
-    [InlineData("http://10.0.0.5/setup.exe", true, "http://10.0.0.5/setup.exe")]
+    [InlineData("http://updates.example/setup.exe", false, null)]
     [InlineData("ftp://updates.example/setup.exe", false, null)]
     [InlineData("  ", false, null)]
-    public void Installer_urls_are_normalised_to_http_or_https(string input, bool valid, string? expected)
+    public void Installer_urls_are_normalised_to_https_only(string input, bool valid, string? expected)
     {
         Assert.Equal(valid, AppUpdateService.TryNormalizeInstallerUrl(input, out var uri));
         Assert.Equal(expected, uri?.ToString());

@@ -165,6 +165,7 @@ namespace NorviVik.Services
                     {
                         try
                         {
+                            SetFileReadOnly(file, false);
                             File.Delete(file);
                         }
                         catch
