@@ -1,5 +1,6 @@
 using System;
 using System.Text.Json.Serialization;
+using NorviVik.Utilities;
 
 namespace NorviVik.Models
 {
@@ -77,7 +78,7 @@ namespace NorviVik.Models
         private static string ConvertSecondsToTimeString(int seconds)
         {
             // Clamp seconds to a valid day range [0, 86399] to prevent DateTime.Today.Add from throwing ArgumentOutOfRangeException
-            seconds = Math.Clamp(seconds, 0, 86399);
+            seconds = Math.Clamp(seconds, 0, TimeUtilities.SecondsPerDay - 1);
             var timeSpan = TimeSpan.FromSeconds(seconds);
             var dt = DateTime.Today.Add(timeSpan);
             return dt.Second == 0 ? dt.ToString("h:mm tt") : dt.ToString("h:mm:ss tt");
@@ -119,8 +120,8 @@ namespace NorviVik.Models
 
         private static int NormalizeToDaySeconds(int seconds)
         {
-            int normalized = seconds % 86400;
-            return normalized < 0 ? normalized + 86400 : normalized;
+            int normalized = seconds % TimeUtilities.SecondsPerDay;
+            return normalized < 0 ? normalized + TimeUtilities.SecondsPerDay : normalized;
         }
     }
 }

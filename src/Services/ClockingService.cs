@@ -75,9 +75,9 @@ public class ClockingService : IDisposable
                             await _logger.InfoAsync("ClockingService", "Parsed schedules from JSON array format (production fallback)");
                         }
                     }
-                    catch (JsonException argEx)
+                    catch (JsonException ex)
                     {
-                        await _logger.ErrorAsync("ClockingService", $"Failed to parse schedules as array: {argEx.Message}", null);
+                        await _logger.ErrorAsync("ClockingService", $"Failed to parse schedules as array: {ex.Message}", null);
                         return new ScheduleResponse { Success = false, Message = "Invalid JSON response from schedules server" };
                     }
                 }

@@ -249,7 +249,7 @@ namespace NorviVik.Services
 
                 int selectedButton;
                 using (var questionTimeoutCts = new System.Threading.CancellationTokenSource(
-                    TimeSpan.FromMilliseconds((long)_config.QuestionResponseTimeoutMs)))
+                    TimeSpan.FromMilliseconds(_config.QuestionResponseTimeoutMs)))
                 {
                     questionTimeoutCts.Token.Register(() =>
                         completionSource.TrySetCanceled());

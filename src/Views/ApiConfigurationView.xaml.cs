@@ -19,22 +19,22 @@ namespace NorviVik.Views
         private readonly LoggerService _logger;
 
         /// <summary>
-        /// Event triggered when navigation to a different admin page is requested (Administration feature).
+        /// Event triggered when navigation to a different admin page is requested.
         /// </summary>
         public event EventHandler<AdminNavigationEventArgs>? NavigationRequested;
 
         /// <summary>
-        /// Event triggered when the administrator exits back to the kiosk (Administration feature).
+        /// Event triggered when the administrator exits back to the kiosk.
         /// </summary>
         public event EventHandler? ExitRequested;
 
         /// <summary>
-        /// Event triggered when the administrator requests an application reset (Administration feature).
+        /// Event triggered when the administrator requests an application reset.
         /// </summary>
         public event EventHandler? ResetAppRequested;
 
         /// <summary>
-        /// Event triggered when user activity occurs in the admin panel (Administration feature).
+        /// Event triggered when user activity occurs in the admin panel.
         /// </summary>
         public event EventHandler? UserActivity;
 
