@@ -4,10 +4,10 @@ using NorviVik.Services;
 namespace BioGate.Tests;
 
 /// <summary>
-/// The kiosk's jobs through its own services, joined as the window joins them, against the time-clock
+/// The kiosk's own services, joined as the window joins them, against the time-clock
 /// stand-in and the SecuGen stand-in.
 /// </summary>
-public class StandInJobTests : IAsyncLifetime
+public class StandInTests : IAsyncLifetime
 {
     private const string OrgPin = "314159265";
     private readonly AppConfiguration _config = new() { OrganizationPin = OrgPin, FingerprintCaptureTimeoutMs = 2000 };
