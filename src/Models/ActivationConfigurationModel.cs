@@ -5,12 +5,12 @@ using System.Text.Json;
 namespace NorviVik.Models
 {
     /// <summary>
-    /// Model for cashier activation state
+    /// Model for kiosk activation state
     /// </summary>
     public class ActivationConfigurationModel
     {
         /// <summary>
-        /// Whether Cashier is activated
+        /// Whether the kiosk is activated
         /// </summary>
         public bool IsActivated { get; set; }
 
@@ -25,7 +25,7 @@ namespace NorviVik.Models
         public DateTime? ActivationDate { get; set; }
 
         /// <summary>
-        /// Machine name where the cashier was activated
+        /// Machine name where the kiosk was activated
         /// </summary>
         public string MachineName { get; set; } = string.Empty;
 
@@ -76,7 +76,7 @@ namespace NorviVik.Models
         }
 
         /// <summary>
-        /// Checks if the cashier is activated
+        /// Checks if the kiosk is activated
         /// </summary>
         public bool CheckIsActivated()
         {
@@ -84,7 +84,7 @@ namespace NorviVik.Models
         }
 
         /// <summary>
-        /// Activates the cashier with the specified Organizational ID
+        /// Activates the kiosk with the specified Organizational ID
         /// </summary>
         public bool Activate(string orgId)
         {
@@ -100,7 +100,7 @@ namespace NorviVik.Models
         }
 
         /// <summary>
-        /// Deactivates the cashier, allowing re-activation with a new Organizational ID
+        /// Deactivates the kiosk, allowing re-activation with a new Organizational ID
         /// </summary>
         public bool Deactivate()
         {

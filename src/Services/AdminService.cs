@@ -123,7 +123,7 @@ public class AdminService : IDisposable
 
             // Request payload: `{Pin, PhoneNumber, f1:{template,quality},
             // f2:{...}, f3:{...}}`.
-            var primaryRequest = new
+            var enrollmentRequest = new
             {
                 Pin = _serverConfig.OrganizationPin,
                 PhoneNumber = sanitizedPhoneNumber,
@@ -148,7 +148,7 @@ public class AdminService : IDisposable
 
             await _logger.DebugAsync("AdminService", $"Sending enrollment request to: {url}");
 
-            var jsonPayload = JsonSerializer.Serialize(primaryRequest);
+            var jsonPayload = JsonSerializer.Serialize(enrollmentRequest);
             var httpContent = new StringContent(jsonPayload, Encoding.UTF8, "application/json");
 
             await _logger.DebugAsync("AdminService", $"Request body size: {jsonPayload.Length} characters");

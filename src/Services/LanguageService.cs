@@ -58,7 +58,7 @@ namespace NorviVik.Services
             }
         }
 
-        /// <summary>Persist the chosen language to %LOCALAPPDATA%\FizzData\BioGate\language.json.</summary>
+        /// <summary>Persist the chosen language to %LOCALAPPDATA%\AldeRo\BioGate\language.json.</summary>
         public static void SavePreference()
         {
             try

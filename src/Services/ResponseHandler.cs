@@ -276,7 +276,7 @@ namespace NorviVik.Services
                 // Submit the answer
                 ApiResponse answerResponse;
 
-                // NEW FORMAT: Use GET with signed answer URL (if provided)
+                // Signed answer URL (if provided): POST the selected button's text to it
                 if (!string.IsNullOrWhiteSpace(question.AnswerUrl))
                 {
                     await _logger.DebugAsync("ResponseHandler", "Using signed answer URL format");
@@ -300,7 +300,7 @@ namespace NorviVik.Services
                     // Submit via signed answer URL
                     answerResponse = await _clockingService.SubmitAnswerAsync(question.AnswerUrl, responseText);
                 }
-                // PRODUCTION FORMAT: Use POST with clientId/passwordId
+                // Otherwise: POST the answer to the clock endpoint with the response's uid_isotemplate
                 else
                 {
                     await _logger.DebugAsync("ResponseHandler", "Using production answer format");

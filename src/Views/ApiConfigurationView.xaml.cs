@@ -213,17 +213,17 @@ namespace NorviVik.Views
 
                 // Load existing config to retain other values (like timeout, maxRetries)
                 var existingConfig = ServerConfigurationModel.LoadFromFile();
-                var actConfig = ActivationConfigurationModel.LoadFromFile();
+                var activationConfig = ActivationConfigurationModel.LoadFromFile();
 
                 // Prefer the activation organizational ID, falling back to the stored organization PIN
                 string currentOrgId;
-                if (string.IsNullOrWhiteSpace(actConfig.OrganizationalId))
+                if (string.IsNullOrWhiteSpace(activationConfig.OrganizationalId))
                 {
                     currentOrgId = existingConfig.OrganizationPin ?? string.Empty;
                 }
                 else
                 {
-                    currentOrgId = actConfig.OrganizationalId;
+                    currentOrgId = activationConfig.OrganizationalId;
                 }
 
                 // Create new configuration object
