@@ -42,13 +42,11 @@ namespace NorviVik.Services
                 string json = File.ReadAllText(path, Encoding.UTF8);
                 using JsonDocument doc = JsonDocument.Parse(json);
 
-                int loaded = 0;
                 foreach (var prop in doc.RootElement.EnumerateObject())
                 {
                     if (prop.Value.ValueKind == JsonValueKind.String)
                     {
                         YiddishStrings[prop.Name] = prop.Value.GetString()!;
-                        loaded++;
                     }
                 }
             }
