@@ -11,12 +11,14 @@ public class AdminService : IDisposable
 {
     private HttpClient _httpClient;
     private ServerConfigurationModel _serverConfig;
+    private readonly string _organizationPin;
     private readonly LoggerService _logger;
     private readonly JsonSerializerOptions _jsonOptions;
 
     public AdminService(string organizationPin)
     {
         _logger = LoggerService.Instance;
+        _organizationPin = organizationPin;
 
         // Load full server configuration
         _serverConfig = ServerConfigurationModel.LoadFromFile();
@@ -486,7 +488,7 @@ public class AdminService : IDisposable
             // Request the base API URL (headers only) to check if server is reachable
             string testUrl = _serverConfig.BaseApiUrl;
 
-            var response = await _httpClient.GetAsync(testUrl, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await _httpClient.GetAsync(testUrl, HttpCompletionOption.ResponseHeadersRead);
 
             bool success = response.IsSuccessStatusCode;
 
@@ -520,6 +522,10 @@ public class AdminService : IDisposable
     public void RefreshConfiguration()
     {
         _serverConfig = ServerConfigurationModel.LoadFromFile();
+        if (!string.IsNullOrWhiteSpace(_organizationPin))
+        {
+            _serverConfig.OrganizationPin = _organizationPin;
+        }
 
         // Update HttpClient timeout
         int timeoutSeconds = _serverConfig.ConnectionTimeoutSeconds > 0

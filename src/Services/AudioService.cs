@@ -16,7 +16,7 @@ public class AudioService
         _visualFeedback = new VisualFeedbackService();
         
         // Test if we can play a simple system sound
-        _audioAvailable = CheckAudioAvailability();
+        _audioAvailable = _config.EnableAudioTones && CheckAudioAvailability();
     }
 
     public async Task PlayAccessGrantedToneAsync()

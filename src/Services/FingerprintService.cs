@@ -135,6 +135,7 @@ public class FingerprintService : IDisposable
             }
 
             await _logger.ErrorAsync("Scanner", $"Failed to get device info. Error code: {result}", null);
+            _fingerprintManager.CloseDevice();
             return false;
         }
         catch (Exception ex)
@@ -282,8 +283,8 @@ public class FingerprintService : IDisposable
                     // Small delay between polls
                     await Task.Delay(100);
 
-                    // Cancellation takes priority over timeout
-                    if (cancellationToken.IsCancellationRequested)
+                    // Cancellation takes priority over timeout, but not over a template already created
+                    if (!templateCreated && cancellationToken.IsCancellationRequested)
                     {
                         result.IsCancelled = true;
                         result.IsSuccessful = false;

@@ -97,16 +97,20 @@ namespace NorviVik.Services
         /// </summary>
         private async Task CreateNewLogFileAsync()
         {
-            DateTime now = DateTime.Now;
-            _currentLogFileDate = now.Date;
-
-            string fileName = $"BioGate-{now:yyyyMMdd-HHmmss}.log";
-            _currentLogFilePath = Path.Combine(_logDirectory, fileName);
-
             // Create the file with header using async write
             await _writeLock.WaitAsync().ConfigureAwait(false);
             try
             {
+                DateTime now = DateTime.Now;
+                if (_currentLogFilePath != null && now.Date == _currentLogFileDate)
+                {
+                    return; // another writer has already opened today's file
+                }
+                _currentLogFileDate = now.Date;
+
+                string fileName = $"BioGate-{now:yyyyMMdd-HHmmss}.log";
+                _currentLogFilePath = Path.Combine(_logDirectory, fileName);
+
                 using (var writer = new StreamWriter(_currentLogFilePath, append: false, Encoding.UTF8))
                 {
                     await writer.WriteLineAsync("================================================================================").ConfigureAwait(false);

@@ -136,7 +136,8 @@ namespace NorviVik.Services
 
                 if (_notificationHandle == IntPtr.Zero)
                 {
-                    System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+                    LoggerService.Instance.WarningAsync("UsbDeviceMonitor",
+                        $"Device notification registration failed. Error code: {System.Runtime.InteropServices.Marshal.GetLastWin32Error()}").Wait();
                 }
             }
             finally

@@ -85,6 +85,12 @@ public class FingerprintServiceTests
         Assert.True(result.IsCancelled);
         Assert.False(result.IsTimeout);
         Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
+
+        // A template made before the cancellation is seen is kept
+        sensor.Place(SensorFolder.Finger(3));
+        var captured = await service.CaptureFingerprintAsync(cts.Token);
+        Assert.True(captured.IsSuccessful);
+        Assert.False(captured.IsCancelled);
     }
 
     [Fact]

@@ -13,14 +13,15 @@ public class StandInTests : IAsyncLifetime
     private readonly AppConfiguration _config = new() { OrganizationPin = OrgPin, FingerprintCaptureTimeoutMs = 2000 };
     private readonly SensorFolder _sensor = new();
     private Microsoft.AspNetCore.Builder.WebApplication _server = null!;
+    private string _url = null!;
     private FingerprintService _scanner = null!;
     private ClockingService _clocking = null!;
     private AdminService _admin = null!;
 
     public async Task InitializeAsync()
     {
-        (_server, string url) = await Servers.StartStandInAsync();
-        Servers.PointConfigAt(url, OrgPin);
+        (_server, _url) = await Servers.StartStandInAsync();
+        Servers.PointConfigAt(_url, OrgPin);
         _scanner = new FingerprintService(_config);
         Assert.True(await _scanner.InitializeDeviceAsync());
         _clocking = new ClockingService(_config);
@@ -171,6 +172,13 @@ public class StandInTests : IAsyncLifetime
         Servers.PointConfigAt($"http://127.0.0.1:{TestEnvironment.FreePort()}/", OrgPin);
         _admin.RefreshConfiguration();
         Assert.False(await _admin.TestConnectionAsync());
+
+        // The PIN the admin service was given outlives a reload of a file that names another
+        Servers.PointConfigAt(_url, "271828182");
+        _admin.RefreshConfiguration();
+        byte[] finger = SensorFolder.Finger(60);
+        Assert.True((await EnrollAsync("2125556000", finger)).Success);
+        Assert.Equal("success", (await _clocking.SubmitClockingAsync(await ScanAsync(finger), isClockIn: true)).EffectiveStatus);
     }
 }
 
