@@ -74,12 +74,12 @@ public partial class App : Application
         }
     }
 
-    protected override async void OnExit(ExitEventArgs e)
+    protected override void OnExit(ExitEventArgs e)
     {
         // Clean shutdown
         if (_logger != null)
         {
-            await _logger.LogApplicationShutdownAsync();
+            _logger.LogApplicationShutdownAsync().Wait();
             _logger.Dispose();
         }
 
@@ -138,26 +138,30 @@ public partial class App : Application
         }
     }
 
-    private async void OnAppDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
+    private void OnAppDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
         if (e.ExceptionObject is Exception exception)
         {
             // Log the exception
             if (_logger != null)
             {
-                await _logger.FatalAsync("Application", 
+                _logger.FatalAsync("Application", 
                     $"Unhandled background thread exception: {exception.Message}", 
-                    exception);
+                    exception).Wait();
                 
-                await _logger.ErrorAsync("Application", "Background thread exception detected - attempting automatic restart", null);
+                _logger.ErrorAsync("Application", "Background thread exception detected - attempting automatic restart", null).Wait();
             }
 
-            HandleCriticalError(exception, "Critical background thread exception");
+            // The mutex and Shutdown belong to the UI thread; the process ends when this handler returns
+            Dispatcher.Invoke(() => HandleCriticalError(exception, "Critical background thread exception"));
         }
     }
 
     private async void OnTaskSchedulerUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
     {
+        // Mark as observed before the first await returns control, to prevent application crash
+        e.SetObserved();
+
         // Log the unobserved task exception
         if (_logger != null && e.Exception != null)
         {
@@ -165,9 +169,6 @@ public partial class App : Application
                 $"Unobserved task exception: {e.Exception.Message}", 
                 e.Exception);
         }
-
-        // Mark as observed to prevent application crash
-        e.SetObserved();
     }
 
     private bool IsCriticalException(Exception exception)

@@ -7,6 +7,7 @@ namespace NorviVik.Views
     public partial class QuestionResponseView : UserControl
     {
         public event EventHandler<ButtonSelectedEventArgs>? ButtonSelected;
+        private string _promptText = "Please answer the following question:";
 
         public QuestionResponseView()
         {
@@ -16,9 +17,9 @@ namespace NorviVik.Views
 
         private void ApplyLanguage()
         {
-            if (MessageText.Text == "Please answer the following question:" || MessageText.Text == NorviVik.Services.LanguageService.Get("PleaseAnswerQuestion"))
+            if (MessageText.Text == _promptText)
             {
-                MessageText.Text = NorviVik.Services.LanguageService.Get("PleaseAnswerQuestion");
+                MessageText.Text = _promptText = NorviVik.Services.LanguageService.Get("PleaseAnswerQuestion");
             }
         }
 

@@ -24,6 +24,7 @@ namespace NorviVik.Views
         private string _lastScheduleText = "";
         private bool _lastScheduleIsActive = true;
         private bool _lastIsConnected = true;
+        private string? _lastPausedMessage;
         private bool _currentModeIsClockIn = true;
         private bool _isAdminAccessBlocked = false;
 
@@ -53,7 +54,10 @@ namespace NorviVik.Views
             ClockOutSubText.Text    = LanguageService.Get("ClockOutArrow");
 
             // Re-format dynamic labels using cached values
-            UpdateConnectionStatus(_lastIsConnected, _lastDeviceName);
+            if (_lastPausedMessage != null)
+                ConnectionText.Text = _lastPausedMessage;
+            else
+                UpdateConnectionStatus(_lastIsConnected, _lastDeviceName);
             UpdateClockModeFooterMessage(_lastIsClockInMode);
             if (!string.IsNullOrEmpty(_lastScheduleText))
                 UpdateScheduleDisplay(_lastScheduleText, _lastScheduleIsActive);
@@ -196,6 +200,7 @@ namespace NorviVik.Views
         {
             _lastIsConnected = isConnected;
             _lastDeviceName = deviceName;
+            _lastPausedMessage = null;
 
             if (isConnected)
             {
@@ -256,7 +261,7 @@ namespace NorviVik.Views
 
         public void ShowPausedState(string message, bool isServerDown)
         {
-            ConnectionText.Text = message;
+            ConnectionText.Text = _lastPausedMessage = message;
             SetButtonsEnabled(false);
             UpdateScheduleDisplay(
                 isServerDown
