@@ -102,7 +102,7 @@ namespace NorviVik.Services
             try
             {
                 DateTime now = DateTime.Now;
-                if (_currentLogFilePath != null && now.Date == _currentLogFileDate)
+                if (now.Date == _currentLogFileDate)
                 {
                     return; // another writer has already opened today's file
                 }
